@@ -34,7 +34,8 @@ public class OverlayTests : IDisposable
         return path;
     }
 
-    // The database made from schema.sql, with the folder "synced" in selsaren_syncs and the given rows.
+    // The database made from schema.sql, with the folder "synced" (not its sibling "synced2") in selsaren_syncs
+    // and the given rows.
     void MakeDatabase(params (string path, string lastModified)[] rows)
     {
         string db = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "selsaren\\db\\file_status.db");
@@ -63,7 +64,7 @@ public class OverlayTests : IDisposable
     [Fact]
     public void UnversionedShowsOnlyOnUntrackedFileUnderSyncedFolder()
     {
-        string untracked = NewFile("synced"), tracked = NewFile("synced"), outside = NewFile("other");
+        string untracked = NewFile("synced"), tracked = NewFile("synced"), outside = NewFile("synced2");
         MakeDatabase((tracked, Older));
         Assert.Equal(S_OK, IsMemberOf(unversioned, untracked));
         Assert.Equal(S_FALSE, IsMemberOf(unversioned, tracked));
@@ -73,7 +74,7 @@ public class OverlayTests : IDisposable
     [Fact]
     public void ModifiedShowsOnlyWhereStoredTimeDiffers()
     {
-        string changed = NewFile("synced"), same = NewFile("synced"), untracked = NewFile("synced"), outside = NewFile("other");
+        string changed = NewFile("synced"), same = NewFile("synced"), untracked = NewFile("synced"), outside = NewFile("synced2");
         MakeDatabase((changed, Older), (same, File.GetLastWriteTime(same).ToString("yyyy-MM-dd HH:mm:ss")), (outside, Older));
         Assert.Equal(S_OK, IsMemberOf(modified, changed));
         Assert.Equal(S_FALSE, IsMemberOf(modified, same));

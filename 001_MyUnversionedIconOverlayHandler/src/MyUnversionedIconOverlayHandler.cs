@@ -40,9 +40,8 @@ namespace MyUnversionedIconOverlayHandler
 
                     foreach (var p in paths)
                     {
-                        // Plain prefix test: a synced folder "C:\a" also matches "C:\ab\x.txt".
-                        // The length check always holds once StartsWith is true.
-                        if (path.StartsWith(p) && path.Length >= p.Length)
+                        // A synced folder "C:\a" matches itself and what is beneath it, not "C:\ab\x.txt".
+                        if ((path + Path.DirectorySeparatorChar).StartsWith(p.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                         {
                             isFind = true;
                             break;

@@ -50,9 +50,8 @@ namespace MyModifiedIconOverlayHandler
                     //foreach dir event file
                     foreach (string dir in syncs)
                     {
-                        // This is a plain string prefix test, so a synced folder "C:\a" also
-                        // matches "C:\ab\x". The length check adds nothing beyond StartsWith.
-                        if (path.StartsWith(dir) && path.Length >= dir.Length)
+                        // A synced folder "C:\a" matches itself and what is beneath it, not "C:\ab\x".
+                        if ((path + Path.DirectorySeparatorChar).StartsWith(dir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                         {
                             isSync = true;
                             break;
