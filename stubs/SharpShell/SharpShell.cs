@@ -19,7 +19,6 @@ namespace SharpShell.Attributes
     /// <summary>
     /// Names a shell extension as the shell shows it; the stand-in reads no attributes.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class DisplayNameAttribute : Attribute
     {
     }
