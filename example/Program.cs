@@ -15,7 +15,7 @@ class Program
         };
         foreach (var handler in handlers)
         {
-            handler.GetOverlayInfo(out string iconFile, out int index);
+            handler.GetOverlayInfo(out string iconFile, out _);
             handler.GetPriority(out int priority);
             Console.WriteLine($"{handler.GetType().Name}: icon {iconFile}, priority {priority}");
         }
