@@ -19,9 +19,9 @@ namespace MyUnversionedIconOverlayHandler
             try
             {
                 // The database sits under the user's local application data folder.
-                string userHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "selsaren\\db\\file_status.db");
+                string dbPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "selsaren\\db\\file_status.db");
 
-                using (var conn = new SqliteConnection("Data Source =" + userHome))
+                using (var conn = new SqliteConnection("Data Source =" + dbPath))
                 {
                     conn.Open();
 
