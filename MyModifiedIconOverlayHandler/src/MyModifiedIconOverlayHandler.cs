@@ -87,7 +87,7 @@ namespace MyModifiedIconOverlayHandler
                     return false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -101,9 +101,7 @@ namespace MyModifiedIconOverlayHandler
         /// </returns>
         protected override Icon GetOverlayIcon()
         {
-            Icon dynIcon;
-            dynIcon = Properties.Resources.ModifiedIcon;
-            return dynIcon;
+            return Properties.Resources.ModifiedIcon;
         }
 
         /// <summary>
