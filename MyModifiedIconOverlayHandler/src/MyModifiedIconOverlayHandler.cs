@@ -72,12 +72,12 @@ namespace MyModifiedIconOverlayHandler
                         // Only a row whose time differs returns true.
                         if (rdr1.Read())
                         {
-                            string status = rdr1.GetString(0);
+                            string lastModified = rdr1.GetString(0);
                             FileInfo fi = new FileInfo(path);
                             // The stored value must match the local last-write time, to the
                             // second, in this exact format. Any difference, including sub-second
                             // precision or a different time zone, shows the overlay.
-                            if (status.Equals(fi.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss")))
+                            if (lastModified.Equals(fi.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss")))
                             {
                                 return false;
                             }
